@@ -744,7 +744,7 @@ public class PlayerController : MonoBehaviour
             SpotPointGameObject.transform.parent = MainCanvas.transform;
             SpotPointGameObject.transform.position = Vector3.zero;
             TouchMeTarget Target = SpotPointGameObject.AddComponent<TouchMeTarget>();
-            Target.TargetType = Spot.IsRegion ? TouchMeController.TargetType.GameCamera : TouchMeController.TargetType.BillBoard;
+            Target.TargetType = Spot.IsRegion ? TouchMeController.TargetType.Region : TouchMeController.TargetType.Spot;
             SpotPointGameObject.SetActive(false);
             m_SpotTouchMePoints.Add(SpotPointGameObject);
 
