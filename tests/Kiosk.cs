@@ -45,6 +45,21 @@ namespace Tests
             return Output.ToString();
         }
 
+        /// <summary>
+        /// The command that points at a place of the picture given in 0..1 picture coordinates.
+        /// </summary>
+        public static string PointAt(float X, float Y, string Command = "point")
+        {
+            Vector3 Screen = Camera.main.WorldToScreenPoint(Player.PictureComposer.GetWorldPosition(X, Y));
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1:F1} {2:F1}", Command, Screen.x, Screen.y);
+        }
+
+        public static void StepUntil(System.Func<bool> Condition, float MaxSeconds)
+        {
+            for (int Frame = 0; Frame < MaxSeconds * EngineHost.FramesPerSecond && !Condition(); Frame++) EngineHost.Step();
+            Assert.True(Condition());
+        }
+
         public static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 
         public static PlayerController Player { get { return Find<PlayerController>(); } }
