@@ -1529,8 +1529,8 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
     m_CurrentSpotTextCount = Spot != null ? m_CurrentSpotText.Max(Text => Text.Length) : 0;
     m_CurrentSpotTextIndex = 0;
     RefreshSpotTexts();
-    m_CurrentSpotOldPictures = m_CurrentSpot != null ?
-      m_PlayerController.PictureComposer.Data.SpotOldPictures.FirstOrDefault(Item => Item.SpotIdentifier.Equals(m_CurrentSpot.Identifier)) : null;
+    m_CurrentSpotOldPictures = Spot != null ?
+      m_PlayerController.PictureComposer.Data.SpotOldPictures.FirstOrDefault(Item => Item.SpotIdentifier.Equals(Spot.Identifier)) : null;
     // An entry with no movies and no pictures is treated as none, which also keeps the modulo in
     // the picture navigation from dividing by zero.
     if (m_CurrentSpotOldPictures != null && m_CurrentSpotOldPictures.MovieData.Length + m_CurrentSpotOldPictures.Data.Length == 0)
