@@ -58,6 +58,7 @@ namespace UnityEngine
                 DestroyNow(Item);
             }
             s_CurrentScene = new SceneData() { Name = Name };
+            GL.s_LastFrame = new List<GL.LineStrip>();
             s_Suspended++;
             try
             {
