@@ -97,12 +97,10 @@ namespace UnityEngine
         public static void PressPointer()
         {
             Input.s_ButtonDown = true;
-            Input.s_Button = true;
         }
         public static void ReleasePointer()
         {
             Input.s_ButtonUp = true;
-            Input.s_Button = false;
         }
 
         /// <summary>
@@ -336,7 +334,6 @@ namespace UnityEngine
     public static class Input
     {
         internal static Vector3 s_MousePosition;
-        internal static bool s_Button;
         internal static bool s_ButtonDown;
         internal static bool s_ButtonUp;
         internal static readonly List<Touch> s_Touches = new List<Touch>();
@@ -347,7 +344,6 @@ namespace UnityEngine
         public static int touchCount { get { return s_Touches.Count; } }
 
         public static Touch GetTouch(int Index) { return s_Touches[Index]; }
-        public static bool GetMouseButton(int Button) { return Button == 0 && s_Button; }
         public static bool GetMouseButtonDown(int Button) { return Button == 0 && s_ButtonDown; }
         public static bool GetMouseButtonUp(int Button) { return Button == 0 && s_ButtonUp; }
     }

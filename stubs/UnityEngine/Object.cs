@@ -246,7 +246,6 @@ namespace UnityEngine
                 }
             }
         }
-        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject.m_Live; } }
     }
 
     public class MonoBehaviour : Behaviour

@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
         public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-        public int childCount { get { return m_Children.Count; } }
-        public Transform GetChild(int Index) { return m_Children[Index]; }
 
         /// <summary>
         /// With WorldPositionStays the object keeps its place, turn and size in the world; else its
