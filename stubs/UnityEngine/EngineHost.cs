@@ -142,7 +142,7 @@ namespace UnityEngine
             Video.VideoPlayer.UpdatePlayers();
             SceneManagement.SceneManager.UpdateLoading();
             GL.s_CurrentFrame = new List<GL.LineStrip>();
-            foreach (Camera Item in s_Objects.Where(Item => Item.m_Live).SelectMany(Item => Item.m_Components.OfType<Camera>()).Where(Item => Item.enabled).ToArray())
+            foreach (Camera Item in Object.FindObjectsOfType<Camera>().Where(Item => Item.enabled))
             {
                 foreach (MonoBehaviour Behaviour in Item.gameObject.m_Components.OfType<MonoBehaviour>().ToArray())
                 {

@@ -22,8 +22,7 @@ namespace UnityEngine
         {
             get
             {
-                return EngineHost.s_Objects.Where(Item => Item.m_Live && Item.tag == "MainCamera")
-                    .SelectMany(Item => Item.m_Components.OfType<Camera>()).FirstOrDefault(Item => Item.enabled);
+                return FindObjectsOfType<Camera>().FirstOrDefault(Item => Item.enabled && Item.gameObject.tag == "MainCamera");
             }
         }
 
@@ -188,7 +187,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray Ray)
         {
             List<RaycastHit> Hits = new List<RaycastHit>();
-            foreach (MeshCollider Collider in EngineHost.s_Objects.Where(Item => Item.m_Live).SelectMany(Item => Item.m_Components.OfType<MeshCollider>()).Where(Item => Item.enabled))
+            foreach (MeshCollider Collider in Object.FindObjectsOfType<MeshCollider>().Where(Item => Item.enabled))
             {
                 Transform Quad = Collider.transform;
                 Vector3 Origin = Quad.InverseTransformPoint(Ray.origin);
