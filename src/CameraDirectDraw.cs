@@ -48,7 +48,8 @@ public class CameraDirectDraw : MonoBehaviour
 			return false;
 		}
 		//
-		// Clear all elements
+		// Clear all elements, destroying the material copies of their items
+		foreach (ToDrawVC Item in this.m_Layers.Values.SelectMany(X => X.ItemsToDraw.Values).SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
 		this.m_Layers.Clear();
 		//
 		// Entire element removed
@@ -75,7 +76,8 @@ public class CameraDirectDraw : MonoBehaviour
 			return false;
 		}
 		//
-		// Clear layer items
+		// Clear layer items, destroying their material copies
+		foreach (ToDrawVC Item in X.ItemsToDraw.Values.SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
 		X.ItemsToDraw.Clear();
 		return true;
 	}
@@ -135,7 +137,8 @@ public class CameraDirectDraw : MonoBehaviour
 				return false;
 			}
 			//
-			// Clear element
+			// Clear element, destroying the material copies of its items
+			foreach (ToDrawVC Item in Draws.OfType<ToDrawVC>()) Destroy(Item.Material);
 			Draws.Clear();
 		}
 		else
@@ -404,6 +407,9 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		int Y = 0;
 		//
+		// Destroy the material copies of the key's items in all layers
+		foreach (ToDrawVC Item in this.m_Layers.Keys.SelectMany(Layer => this.GetDrawItems(Layer, Key)).OfType<ToDrawVC>()) Destroy(Item.Material);
+		//
 		// Get all layers
 		foreach (LayerData X in this.m_Layers.Values)
 		{
@@ -441,7 +447,8 @@ public class CameraDirectDraw : MonoBehaviour
 			return false;
 		}
 		//
-		// Remove element
+		// Remove element, destroying the material copies of its items
+		foreach (ToDrawVC Item in this.GetDrawItems(Layer, Key).OfType<ToDrawVC>()) Destroy(Item.Material);
 		return X.ItemsToDraw.Remove(Key);
 	}
 	void Awake()
@@ -500,7 +507,7 @@ public class CameraDirectDraw : MonoBehaviour
 		public ToDrawVC(Material Material, Color Color)
 		{
 			// Each item works on its own copy of the material, so setting its color does not
-			// change the shared asset.
+			// change the shared asset; the copy is destroyed when the item leaves the draw lists.
 			this.m_Material = new Material(Material);
 			this.Color = Color;
 		}

@@ -21,8 +21,8 @@ public class GlobalData : ScriptableObject
 			// Get index
 			int SelectedIndex = (int)Language;
 			//
-			// Check for null
-			if (this.Texts == null)
+			// Check for null or empty
+			if ((this.Texts == null) || (this.Texts.Length == 0))
 			{
 				return string.Empty;
 			}

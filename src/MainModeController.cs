@@ -632,6 +632,8 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
     }
     StopCoroutine(m_AnimationCoroutine);
     m_AnimationCoroutine = null;
+    // The stopped coroutine can no longer report a pending query, so it is dropped.
+    m_CurrentQuery = PlayerController.NavigationMode.Query.Undefined;
     return true;
   }
 

@@ -68,9 +68,9 @@ public class PictureCameraController : MonoBehaviour
 
     public bool FrameBounds(Bounds AreaBounds)
     {
-        // Spot bounds are in relative 0..1 picture coordinates and are converted to world
-        // positions before framing.
-        AreaBounds.SetMinMax(PictureComposer.GetWorldPosition(AreaBounds.min), PictureComposer.GetWorldPosition(AreaBounds.max));
+        // Spot bounds are in relative 0..1 picture coordinates and are converted to positions
+        // relative to the composer before framing, as the whole picture's bounds are.
+        AreaBounds.SetMinMax(PictureComposer.GetLocalPosition(AreaBounds.min), PictureComposer.GetLocalPosition(AreaBounds.max));
 
         SetCameraView(PictureComposer.transform.position, AreaBounds);
 
@@ -134,9 +134,8 @@ public class PictureCameraController : MonoBehaviour
 
         m_MaximumDistance = 50.0f;
         m_CameraBounds = new Bounds(Vector3.zero, Vector3.zero);
-        // Placeholder bounds until the first framing. Min and max are given in reverse z order,
-        // and SetMinMax does not sort them.
-        m_CameraBounds.SetMinMax(new Vector3(0.0f, 0.0f, -MinimumDistance), new Vector3(0.0f, 0.0f, -m_MaximumDistance));
+        // Placeholder bounds until the first framing, in the same z order as the framing's.
+        m_CameraBounds.SetMinMax(new Vector3(0.0f, 0.0f, -m_MaximumDistance), new Vector3(0.0f, 0.0f, -MinimumDistance));
         m_ViewportSizeAtMaximumDistance = Vector2.zero;
     }
 

@@ -75,24 +75,26 @@ public class PictureComposer : MonoBehaviour
             m_CenterIMaskMaterial.mainTexture = SpotController.Spot.IMaskTexture;
 
             var SpotBounds = m_IMasks[2].GetComponent<Renderer>().bounds;
+            // The spot bounds are in world space, so the picture bounds are moved there too.
+            var PictureWorldBounds = new Bounds(transform.position + m_PictureBounds.center, m_PictureBounds.size);
 
             // These are distances from each spot edge to the matching picture edge. A spot
             // touching an edge gives zero, which makes that side mask zero in size.
-            var LeftDistance = SpotBounds.min.x - m_PictureBounds.min.x;
-            var RightDistance = m_PictureBounds.max.x - SpotBounds.max.x;
-            var TopDistance = m_PictureBounds.max.y - SpotBounds.max.y;
-            var BottomDistance = SpotBounds.min.y - m_PictureBounds.min.y;
+            var LeftDistance = SpotBounds.min.x - PictureWorldBounds.min.x;
+            var RightDistance = PictureWorldBounds.max.x - SpotBounds.max.x;
+            var TopDistance = PictureWorldBounds.max.y - SpotBounds.max.y;
+            var BottomDistance = SpotBounds.min.y - PictureWorldBounds.min.y;
 
             // The top and bottom bands span the full picture width. The left and right bands only
             // span the spot height, so the bands do not overlap at the corners.
-            m_IMasks[0].parent.position = new Vector3(m_PictureBounds.center.x, m_IMasks[2].parent.position.y + TopDistance * 0.5f + SpotBounds.extents.y, 0.0f);
-            m_IMasks[0].localScale = new Vector3(m_PictureBounds.size.x, TopDistance, 1.0f);
-            m_IMasks[1].parent.position = new Vector3(m_IMasks[2].parent.position.x - LeftDistance * 0.5f - SpotBounds.extents.x, m_IMasks[2].parent.position.y, 0.0f);
+            m_IMasks[0].parent.position = new Vector3(PictureWorldBounds.center.x, m_IMasks[2].parent.position.y + TopDistance * 0.5f + SpotBounds.extents.y, PictureWorldBounds.center.z);
+            m_IMasks[0].localScale = new Vector3(PictureWorldBounds.size.x, TopDistance, 1.0f);
+            m_IMasks[1].parent.position = new Vector3(m_IMasks[2].parent.position.x - LeftDistance * 0.5f - SpotBounds.extents.x, m_IMasks[2].parent.position.y, PictureWorldBounds.center.z);
             m_IMasks[1].localScale = new Vector3(LeftDistance, m_IMasks[2].localScale.y, 1.0f);
-            m_IMasks[3].parent.position = new Vector3(m_IMasks[2].parent.position.x + RightDistance * 0.5f + SpotBounds.extents.x, m_IMasks[2].parent.position.y, 0.0f);
+            m_IMasks[3].parent.position = new Vector3(m_IMasks[2].parent.position.x + RightDistance * 0.5f + SpotBounds.extents.x, m_IMasks[2].parent.position.y, PictureWorldBounds.center.z);
             m_IMasks[3].localScale = new Vector3(RightDistance, m_IMasks[2].localScale.y, 1.0f);
-            m_IMasks[4].parent.position = new Vector3(m_PictureBounds.center.x, m_IMasks[2].parent.position.y - BottomDistance * 0.5f - SpotBounds.extents.y, 0.0f);
-            m_IMasks[4].localScale = new Vector3(m_PictureBounds.size.x, BottomDistance, 1.0f);
+            m_IMasks[4].parent.position = new Vector3(PictureWorldBounds.center.x, m_IMasks[2].parent.position.y - BottomDistance * 0.5f - SpotBounds.extents.y, PictureWorldBounds.center.z);
+            m_IMasks[4].localScale = new Vector3(PictureWorldBounds.size.x, BottomDistance, 1.0f);
 
             if (m_IMasksFadeInCoroutine != null)
             {
@@ -237,6 +239,7 @@ public class PictureComposer : MonoBehaviour
             {
                 for (int Y = 0; Y < H; Y++)
                 {
+                    Destroy(PreviousGrid[X, Y].GetComponentInChildren<Renderer>().sharedMaterial);
                     Destroy(PreviousGrid[X, Y]);
                 }
             }
@@ -292,8 +295,8 @@ public class PictureComposer : MonoBehaviour
             var Renderer = Grid[X, Y].GetComponentInChildren<Renderer>();
 
             // Each chunk gets its own material copy, so setting its texture does not change the
-            // shared prefab material.
-            Renderer.material = new Material(Renderer.material);
+            // shared prefab material; the copy is destroyed with the grid.
+            Renderer.material = new Material(Renderer.sharedMaterial);
             Renderer.material.mainTexture = Texture;
 
             // Resolution sums texture widths along row 0 and texture heights along column 0, so

@@ -590,7 +590,8 @@ public class PlayerController : MonoBehaviour
     #region Unity callback methods.
     /// <summary>
     /// This is the only place where modes change: a Pause from sleep mode starts main mode, and a
-    /// Stop from main mode goes back to sleep mode. Other queries are only logged.
+    /// Stop from main mode goes back to sleep mode, or to the first available mode when sleep mode
+    /// is unavailable. Other queries are only logged.
     /// </summary>
     private void NavigationModeController_OnQueryDone(NavigationMode.IController Controller, NavigationMode.Query Query)
     {
@@ -607,7 +608,7 @@ public class PlayerController : MonoBehaviour
         {
             if (Query == NavigationMode.Query.Stop)
             {
-                SwitchCurrentNavigationModeController(m_NavigationModeControllers.FirstOrDefault((Item) => { return Item is SleepModeController; }));
+                SwitchCurrentNavigationModeController(m_NavigationModeControllers.FirstOrDefault((Item) => { return Item is SleepModeController; }) ?? m_NavigationModeControllers.FirstOrDefault());
                 CurrentNavigationModeController.QueryPlay();
             }
         }
@@ -729,12 +730,17 @@ public class PlayerController : MonoBehaviour
     }
 
     /// <summary>
-    /// Creates one touch hint and one spot controller per spot, in spot order.
-    /// ActivateTouchMeSpotPoints relies on m_SpotTouchMePoints[i] matching spot i.
+    /// Creates one touch hint and one spot controller per spot, in spot order, in place of those of
+    /// an earlier ready call. ActivateTouchMeSpotPoints relies on m_SpotTouchMePoints[i] matching
+    /// spot i.
     /// </summary>
     private void PictureComposer_OnReady(PictureComposer Sender)
     {
         m_PictureComposer = Sender;
+        foreach (GameObject Item in m_SpotTouchMePoints) Destroy(Item);
+        foreach (SpotController Item in m_SpotControllers) Destroy(Item.gameObject);
+        m_SpotTouchMePoints.Clear();
+        m_SpotControllers.Clear();
 
         for (int Index = 0; Index < m_PictureComposer.Data.SpotCount; Index++)
         {

@@ -110,8 +110,8 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
     }
 
     /// <summary>
-    /// Refused while a pause or stop is pending or a tour is running. The rotation coroutines are
-    /// not stored and never stopped here, so each accepted call adds another set acting on the same
+    /// Refused while a pause or stop is pending or a tour is running. An accepted call first stops
+    /// the rotation and cycling coroutines of an earlier call, so only one set acts on the
     /// transforms.
     /// </summary>
     public bool QueryPlay()
@@ -119,6 +119,7 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
         if ((m_CurrentQuery != PlayerController.NavigationMode.Query.Undefined) || (m_AnimationCoroutine != null) ||
             (this.m_PlayerController.CameraController == null) || (this.m_PlayerController.CameraController.PictureComposer == null)) return false;
 
+        StopAllCoroutines();
         if (this.Banner != null) StartCoroutine(RotationCoroutine(this.Banner, RotationAxis.Y, BannerMinAngleY, BannerMaxAngleY, BannerRotationSpeed));
         if (this.StartPanel != null) StartCoroutine(RotationCoroutine(this.StartPanel, RotationAxis.Y, StartPanelMinAngleY, StartPanelMaxAngleY, StartPanelRotationSpeed));
         if (this.InformationPanel != null) StartCoroutine(RotationCoroutine(this.InformationPanel, RotationAxis.X, InformationPanelMinAngleX, InformationPanelMaxAngleX, InformationPanelRotationSpeed));
@@ -197,6 +198,8 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
 
         StopCoroutine(this.m_AnimationCoroutine);
         this.m_AnimationCoroutine = null;
+        // The stopped tour can no longer report a pending query, so it is dropped.
+        this.m_CurrentQuery = PlayerController.NavigationMode.Query.Undefined;
 
         return true;
     }
@@ -260,12 +263,12 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
                     var CurrentDuration = (Step == 0) ? ZoomOutDuration : ZoomInDuration;
                     // Step 0 zooms out to the whole picture and step 1 zooms in on the spot. The
                     // loop stops within 0.01 units of the target or when a query arrives.
+                    Vector3 Velocity = Vector3.zero;
                     do
                     {
-                        Vector3 Velocity = CurrentTarget - CameraSource.position;
-                        if (Velocity.magnitude < 1.0e-2f) break;
-                        // The velocity is rebuilt from the remaining distance every frame rather
-                        // than kept between frames, so SmoothDamp does not carry momentum over.
+                        if ((CurrentTarget - CameraSource.position).magnitude < 1.0e-2f) break;
+                        // The velocity is kept between frames, so SmoothDamp eases the move over
+                        // the step's duration.
                         CameraSource.position = Vector3.SmoothDamp(CameraSource.position, CurrentTarget, ref Velocity, CurrentDuration);
                         yield return null;
                     } while (this.m_CurrentQuery == PlayerController.NavigationMode.Query.Undefined);
@@ -387,6 +390,8 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
 
     private void OnDisable()
     {
+        // The engine stops the tour with the object, so its handle and query are cleared too.
+        StopAnimationCoroutine();
         // Swallows the exception from a canvas that is missing or already destroyed during
         // teardown.
         try { ModeCanvas.gameObject.SetActive(false); } catch { };

@@ -76,11 +76,12 @@ public class TestAnimationController : MonoBehaviour
                 var CurrentTarget = (Step == 0) ? new Vector3(CameraSource.position.x, CameraSource.position.y, Mathf.Lerp(CameraSource.position.z, -CameraController.MaximumDistance, 0.5f)) : FinalTarget;
                 var CurrentDuration = (Step == 0) ? 0.5f : 1.5f;
                 // There is no exit on query here; the loop runs until StopCameraAnimation or until
-                // the object is destroyed.
+                // the object is destroyed. The velocity is kept between frames, so SmoothDamp
+                // eases the move over the step's duration.
+                var Velocity = Vector3.zero;
                 while (true)
                 {
-                    var Velocity = CurrentTarget - CameraSource.position;
-                    if (Velocity.magnitude < 1.0e-2f) break;
+                    if ((CurrentTarget - CameraSource.position).magnitude < 1.0e-2f) break;
                     CameraSource.position = Vector3.SmoothDamp(CameraSource.position, CurrentTarget, ref Velocity, CurrentDuration);
 
                     yield return null;

@@ -101,6 +101,8 @@ public class TestModeController : MonoBehaviour, PlayerController.NavigationMode
 
         StopCoroutine(this.m_AnimationCoroutine);
         this.m_AnimationCoroutine = null;
+        // The stopped tour can no longer report a pending query, so it is dropped.
+        this.m_CurrentQuery = PlayerController.NavigationMode.Query.Undefined;
 
         return true;
     }
@@ -152,10 +154,10 @@ public class TestModeController : MonoBehaviour, PlayerController.NavigationMode
                 var CurrentTarget = (Step == 0) ? IntermediatePosition : TargetedPosition;
                 // This loop has no query check, so a pause or stop only takes effect once the
                 // camera reaches the current target.
+                Vector3 Velocity = Vector3.zero;
                 while (true)
                 {
-                    Vector3 Velocity = CurrentTarget - CameraSource.position;
-                    if (Velocity.magnitude < 1.0e-2f) break;
+                    if ((CurrentTarget - CameraSource.position).magnitude < 1.0e-2f) break;
                     CameraSource.position = Vector3.SmoothDamp(CameraSource.position, CurrentTarget, ref Velocity, (Step == 0) ? ZoomOutDuration : ZoomInDuration);
                     yield return null;
                 }

@@ -96,18 +96,20 @@ namespace Tests
         }
 
         [Fact]
-        public void GlobalDataGivesEmptyTextsForUnknownKeysAndTheFirstTextPastTheLanguages()
+        public void GlobalDataGivesEmptyTextsForUnknownKeysOrNoTextsAndTheFirstTextPastTheLanguages()
         {
             GlobalData Data = ScriptableObject.CreateInstance<GlobalData>();
             Data.TextItems = new GlobalData.TextItem[]
             {
                 new GlobalData.TextItem() { Key = "Hello", Texts = new[] { "Hello", "Bonjour" } },
-                new GlobalData.TextItem() { Key = "Hello", Texts = new[] { "Duplicate" } }
+                new GlobalData.TextItem() { Key = "Hello", Texts = new[] { "Duplicate" } },
+                new GlobalData.TextItem() { Key = "Empty", Texts = new string[0] }
             };
             Assert.Equal("Bonjour", Data.GetText("Hello", Language.French));
             Assert.Equal("Hello", Data.GetText("Hello", Language.German));
             Assert.Equal(string.Empty, Data.GetText("Unknown", Language.English));
             Assert.Equal(string.Empty, Data.GetText(null, Language.English));
+            Assert.Equal(string.Empty, Data.GetText("Empty", Language.German));
         }
 
         [Fact]

@@ -198,6 +198,41 @@ namespace Tests
             Assert.IsType<SleepModeController>(Kiosk.Player.CurrentNavigationModeController);
             // The wider picture now sets the distance: 1.5 wide at a 1.25 aspect.
             Assert.Equal(-1.5f / 1.25f / Mathf.Tan(30f * Mathf.Deg2Rad), Kiosk.Player.CameraController.transform.position.z, 3);
+            // A quit still pending when the screen changes size goes back to sleep mode all the same.
+            Kiosk.Do("call SleepMode_ClickOnStartButton 0", "wait 3");
+            Assert.True(Main.QueryStop());
+            Kiosk.Do("resize 1920 1080", "wait 1");
+            Assert.IsType<SleepModeController>(Kiosk.Player.CurrentNavigationModeController);
+        }
+
+        [Fact]
+        public void WithoutSleepModeQuitGoesBackToTheHomeOfMainMode()
+        {
+            Kiosk.Load("Main");
+            Kiosk.Mode<SleepModeController>().IsAvailable = false;
+            Kiosk.Do("wait 1");
+            Assert.IsType<MainModeController>(Kiosk.Player.CurrentNavigationModeController);
+            OpenRegionOne();
+            Kiosk.Do("call MainMode_ClickOnQuitButton", "wait 3");
+            Assert.IsType<MainModeController>(Kiosk.Player.CurrentNavigationModeController);
+            Assert.True(Main.HomeFilterPanel.gameObject.activeInHierarchy);
+            Assert.Equal(2, EngineHost.Logs.Count(Line => Line == "Controller Main Mode has send Play"));
+        }
+
+        [Fact]
+        public void APictureAwayFromTheOriginFramesTheRegionAndMasksAroundIt()
+        {
+            Kiosk.Load("Main");
+            Kiosk.Find<PictureComposer>().transform.position = new Vector3(2f, 1f, 0f);
+            Kiosk.Do("wait 1", "call SleepMode_ClickOnStartButton 0", "wait 2");
+            OpenRegionOne();
+            Assert.Equal(2f - 0.75f, Camera.main.transform.position.x, 3);
+            Assert.Equal(1f, Camera.main.transform.position.y, 3);
+            // The north wing spans 0.05 to 0.45 of the 3 units wide picture and 0.1 to 0.9 of its height.
+            MeshRenderer[] Masks = Kiosk.Player.PictureComposer.IMasks;
+            Assert.Equal(0.15f, Masks[1].transform.localScale.x, 3);
+            Assert.Equal(1.65f, Masks[3].transform.localScale.x, 3);
+            Assert.Equal(new Vector3(2f, 1.9f, 0f).ToString(), Masks[0].transform.parent.position.ToString());
         }
     }
 }

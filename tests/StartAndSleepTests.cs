@@ -43,6 +43,37 @@ namespace Tests
             Vector3 Start = Camera.main.transform.position;
             Kiosk.Do("wait 3");
             Assert.NotEqual(Start, Camera.main.transform.position);
+            // Back from a spot, the half-second zoom out brings the camera to the whole picture.
+            float WholeZ = -1f / Mathf.Tan(30f * Mathf.Deg2Rad);
+            Kiosk.StepUntil(() => Camera.main.transform.position.z > WholeZ + 0.3f, 10f);
+            Kiosk.StepUntil(() => Camera.main.transform.position.z < WholeZ + 0.3f, 10f);
+            Kiosk.StepUntil(() => Camera.main.transform.position.z < WholeZ + 0.01f, 2f);
+        }
+
+        [Fact]
+        public void SleepModeRestartsAloneAfterAResizeOrBeingDisabledDuringItsTour()
+        {
+            Kiosk.Load("Main");
+            Kiosk.Do("wait 5", "resize 1280 1024");
+            SleepModeController Sleep = Kiosk.Mode<SleepModeController>();
+            Text Information = Sleep.InformationPanel.GetComponentInChildren<Text>();
+            string First = Information.text;
+            float Angle = Sleep.Banner.localEulerAngles.y;
+            Kiosk.Do("wait 1");
+            // One swing and one text cycle: 2.5 degrees a second, ten seconds a text.
+            Assert.Equal(2.5f, Mathf.Abs(Sleep.Banner.localEulerAngles.y - Angle), 2);
+            Kiosk.Do("wait 8");
+            Assert.Equal(First, Information.text);
+            // A start pressed in the frame of a resize is dropped with the tour, which starts again.
+            Kiosk.Player.SleepMode_ClickOnStartButton(0);
+            Kiosk.Do("resize 1920 1080", "call SleepMode_ClickOnStartButton 0");
+            Assert.IsType<MainModeController>(Kiosk.Player.CurrentNavigationModeController);
+            Kiosk.Do("call MainMode_ClickOnQuitButton");
+            Sleep.gameObject.SetActive(false);
+            Sleep.gameObject.SetActive(true);
+            Assert.True(Sleep.QueryPlay());
+            Kiosk.Do("call SleepMode_ClickOnStartButton 0");
+            Assert.IsType<MainModeController>(Kiosk.Player.CurrentNavigationModeController);
         }
     }
 }

@@ -41,6 +41,20 @@ namespace Tests
             Assert.True(EngineHost.DrawnLineStrips[11].Color.a < Alpha);
             Assert.Equal(EngineHost.DrawnLineStrips[11].Color.a * 0.5f, EngineHost.DrawnLineStrips[0].Color.a, 3);
             Kiosk.StepUntil(() => EngineHost.DrawnLineStrips.Count == 0, 2f);
+            // The next brackets show after the two-second break and the half-second zoom out.
+            Kiosk.StepUntil(() => EngineHost.DrawnLineStrips.Count > 0, 4.5f);
+        }
+
+        [Fact]
+        public void TestModeStopsOnAResizeWithAQueryPendingAndCanPlayAgain()
+        {
+            Kiosk.Load("TestMode");
+            Kiosk.Do("wait 3");
+            TestModeController TestMode = Kiosk.Mode<TestModeController>();
+            Assert.True(TestMode.QueryPause());
+            Kiosk.Do("resize 1280 1024");
+            Kiosk.StepUntil(() => EngineHost.Logs.Contains("Controller Test Mode has send Stop"), 10f);
+            Assert.True(TestMode.QueryPlay());
         }
 
         [Fact]
@@ -57,6 +71,10 @@ namespace Tests
             Assert.InRange(Position.x, Controller.CameraBounds.min.x, Controller.CameraBounds.max.x);
             Assert.InRange(Position.y, Controller.CameraBounds.min.y, Controller.CameraBounds.max.y);
             Assert.InRange(-Position.z, Controller.MinimumDistance, Controller.MaximumDistance);
+            // After its two-second rest the camera zooms out, for half a second, then flies on.
+            Kiosk.StepUntil(() => Controller.transform.position.z < Position.z - 0.01f, 10f);
+            Vector3 Rest = Controller.transform.position;
+            Kiosk.StepUntil(() => Controller.transform.position.x != Rest.x, 2.5f);
             Kiosk.Do("resize 1280 1024");
             Assert.Equal(new Vector3(0f, 0f, -Controller.MaximumDistance), Controller.transform.position);
             Kiosk.Do("wait 4");
@@ -131,13 +149,20 @@ namespace Tests
             AssertVertices(EngineHost.DrawnLineStrips[6], new Vector2(2f, -2f), new Vector3(-3f, -2.5f, 0f), new Vector3(-5f, -2.5f, 0f), new Vector3(-5f, -1.5f, 0f));
             Assert.Equal(new Color(0f, 0f, 0f, 0.25f).ToString(), EngineHost.DrawnLineStrips[6].Color.ToString());
             Assert.Equal(new Color(1f, 0f, 0f, 1f).ToString(), EngineHost.DrawnLineStrips[12].Color.ToString());
+            CameraDirectDraw Draw = Camera.main.GetComponent<CameraDirectDraw>();
+            CameraDirectDraw.ToDrawVC[] First = Draw.GetDrawItems(3, "box").Concat(Draw.GetDrawItems(int.MinValue, "box")).Cast<CameraDirectDraw.ToDrawVC>().ToArray();
             Assert.True(Player.SetDrawBounds(3, "box", Box, new Color(1f, 0f, 0f, 1f), false, true));
             EngineHost.Step();
             Assert.Equal(12, EngineHost.DrawnLineStrips.Count);
             AssertVertices(EngineHost.DrawnLineStrips[8], Vector2.zero, new Vector3(-4f, -2.5f, 0f), new Vector3(-5f, -2.5f, 0f), new Vector3(-5f, -1.5f, 0f));
+            // Replaced and removed items take their material copies with them, not the shared one.
+            CameraDirectDraw.ToDrawVC[] Second = Draw.GetDrawItems(3, "box").Cast<CameraDirectDraw.ToDrawVC>().ToArray();
+            Assert.All(First, Item => Assert.True(Item.Material == null));
             Assert.True(Player.UnsetDraw("box"));
             EngineHost.Step();
             Assert.Empty(EngineHost.DrawnLineStrips);
+            Assert.All(Second, Item => Assert.True(Item.Material == null));
+            Assert.True(Draw.DefaultMaterial != null);
         }
     }
 }
