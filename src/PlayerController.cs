@@ -320,15 +320,15 @@ public class PlayerController : MonoBehaviour
             CameraDirectDraw.IToDraw[] DrawItems = m_CameraDirectDraw.GetDrawItems(Layer, Key).Select((Item) => { return Item.Clone(); }).ToArray();
             for (int Index = 0; Index < ShadowWidth; Index++)
             {
-                // Each shadow pass goes on its own layer, counting up from int.MinValue, so every
-                // pass can have its own offset. With ShadowWidth 3 the layers are MinValue,
-                // MinValue+1 and MinValue+2, offset by (1,-1), (2,-2) and (3,-3), which stacks the
+                // Each shadow pass goes on its own layer, counting up from ShadowLayer, so every
+                // pass can have its own offset. With ShadowWidth 3 the layers are ShadowLayer,
+                // ShadowLayer+1 and ShadowLayer+2, offset by (1,-1), (2,-2) and (3,-3), which stacks the
                 // passes toward the lower right.
-                m_CameraDirectDraw.AddDraw(int.MinValue + Index, Key, DrawItems);
+                m_CameraDirectDraw.AddDraw(CameraDirectDraw.ShadowLayer + Index, Key, DrawItems);
                 float Value = Index + 1;
-                m_CameraDirectDraw.UpdateLayerDisplacement(int.MinValue + Index, new Vector2(Value, -Value));
+                m_CameraDirectDraw.UpdateLayerDisplacement(CameraDirectDraw.ShadowLayer + Index, new Vector2(Value, -Value));
             }
-            m_CameraDirectDraw.UpdateDrawColor(int.MinValue, Key, new Color(0,0,0, ShadowIntensity));
+            m_CameraDirectDraw.UpdateDrawColor(CameraDirectDraw.ShadowLayer, Key, new Color(0,0,0, ShadowIntensity));
         }
 
         return true;

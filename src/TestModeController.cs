@@ -175,14 +175,14 @@ public class TestModeController : MonoBehaviour, PlayerController.NavigationMode
 
                 StartTime = Time.time;
                 EndTime = StartTime + BoundsFadeOutDuration;
-                // Alpha falls linearly from 1 to 0 across BoundsFadeOutDuration. The int.MinValue
-                // layer seems to hold the shadow, scaled by ShadowIntensity; for example halfway
+                // Alpha falls linearly from 1 to 0 across BoundsFadeOutDuration. The shadow layers
+                // share their items, so the shadow is scaled by ShadowIntensity; for example halfway
                 // with an intensity of 0.4 gives 0.2.
                 while (Time.time <= EndTime)
                 {
                     float CurrentValue = 1.0f - (Mathf.InverseLerp(StartTime, EndTime, Time.time));
                     m_PlayerController.UpdateDrawColorAlpha(0, "Target spot", CurrentValue);
-                    m_PlayerController.UpdateDrawColorAlpha(int.MinValue, "Target spot", CurrentValue * m_PlayerController.ShadowIntensity);
+                    m_PlayerController.UpdateDrawColorAlpha(CameraDirectDraw.ShadowLayer, "Target spot", CurrentValue * m_PlayerController.ShadowIntensity);
                     yield return null;
                 }
                 m_PlayerController.UnsetDraw("Target spot");
