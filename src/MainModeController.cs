@@ -73,7 +73,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
   bool m_SpotToQuit;
   PictureComposerData.Language m_CurrentLanguage;
   ThemeFlag m_CurrentThemeFlag;
-  string[][] m_CurrentSpotTile;
+  string[][] m_CurrentSpotTitle;
   string[][] m_CurrentSpotText;
   PictureComposerData.SpotOldPicture m_CurrentSpotOldPictures;
   PictureComposerData.Spot m_CurrentSpot;
@@ -1041,7 +1041,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
               yield return null;
             }
             m_PlayerController.OnAnyMouseEvent -= MethodOnAnyMouseEvent;
-            m_PlayerController.StoptFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
+            m_PlayerController.StopFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
             SpotTooltipPanel.gameObject.SetActive(false);
             if (ClickedSpot == null || m_CurrentQuery != PlayerController.NavigationMode.Query.Undefined)
             {
@@ -1089,7 +1089,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
               {
                 TextAreaPanel.gameObject.SetActive(false);
                 m_PlayerController.PictureComposer.HideSpotBorder();
-                m_PlayerController.StoptFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
+                m_PlayerController.StopFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
                 m_PlayerController.DesactivateTouchMeSpotPoints();
                 SpotTooltipPanel.gameObject.SetActive(false);
                 // The big panel shares EndTime with this step, so the idle deadline keeps running
@@ -1113,7 +1113,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
             }
             m_ReadyToLoadPicture = false;
             m_PlayerController.OnAnyMouseEvent -= MethodOnAnyMouseEvent;
-            m_PlayerController.StoptFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
+            m_PlayerController.StopFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
             m_PlayerController.DesactivateTouchMeSpotPoints();
             TextAreaPanel.gameObject.SetActive(false);
             m_PlayerController.PictureComposer.HideSpotBorder();
@@ -1189,7 +1189,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
               {
                 TextAreaPanel.gameObject.SetActive(false);
                 m_PlayerController.PictureComposer.HideSpotBorder();
-                m_PlayerController.StoptFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
+                m_PlayerController.StopFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
                 m_PlayerController.DesactivateTouchMeSpotPoints();
                 SpotTooltipPanel.gameObject.SetActive(false);
                 yield return this.PopupOverPanel(OldPictureBigPanel, EndTime);
@@ -1208,7 +1208,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
             }
             m_ReadyToLoadPicture = false;
             m_PlayerController.OnAnyMouseEvent -= MethodOnAnyMouseEvent;
-            m_PlayerController.StoptFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
+            m_PlayerController.StopFollowSpotEvents(ClickSpotMethod, EnterSpotMethod, LeaveSpotMethod);
             m_PlayerController.DesactivateTouchMeSpotPoints();
 
             TextAreaPanel.gameObject.SetActive(false);
@@ -1490,33 +1490,33 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
       FoundRegion = m_PlayerController.PictureComposer.Data.Spots.FirstOrDefault(Item => Spot.Identifier.StartsWith(Item.Identifier + "."));
     }
     // The arrays were sized in Awake to the number of languages, so Awake must run before this.
-    for (int LanguageIndex = 0; LanguageIndex < m_CurrentSpotTile.Length; LanguageIndex++)
+    for (int LanguageIndex = 0; LanguageIndex < m_CurrentSpotTitle.Length; LanguageIndex++)
     {
       m_CurrentSpotText[LanguageIndex] = Spot != null ? Spot.GetShortTexts((PictureComposerData.Language)LanguageIndex) : new string[] { string.Empty };
-      m_CurrentSpotTile[LanguageIndex] = Spot != null ? Spot.GetTitles((PictureComposerData.Language)LanguageIndex) : new string[] { string.Empty };
+      m_CurrentSpotTitle[LanguageIndex] = Spot != null ? Spot.GetTitles((PictureComposerData.Language)LanguageIndex) : new string[] { string.Empty };
       // Titles are trimmed or padded to the number of texts so every text page has a title;
       // padding repeats the first title, so a spot with texts needs at least one title.
-      if (m_CurrentSpotTile[LanguageIndex].Length > m_CurrentSpotText[LanguageIndex].Length)
+      if (m_CurrentSpotTitle[LanguageIndex].Length > m_CurrentSpotText[LanguageIndex].Length)
       {
-        m_CurrentSpotTile[LanguageIndex] = m_CurrentSpotTile[LanguageIndex].Take(m_CurrentSpotText[LanguageIndex].Length).ToArray();
+        m_CurrentSpotTitle[LanguageIndex] = m_CurrentSpotTitle[LanguageIndex].Take(m_CurrentSpotText[LanguageIndex].Length).ToArray();
       }
-      else if (m_CurrentSpotTile[LanguageIndex].Length < m_CurrentSpotText[LanguageIndex].Length)
+      else if (m_CurrentSpotTitle[LanguageIndex].Length < m_CurrentSpotText[LanguageIndex].Length)
       {
-        List<string> TitleItems = m_CurrentSpotTile[LanguageIndex].ToList();
+        List<string> TitleItems = m_CurrentSpotTitle[LanguageIndex].ToList();
         while (TitleItems.Count < m_CurrentSpotText[LanguageIndex].Length)
         {
-          TitleItems.Add(m_CurrentSpotTile[LanguageIndex][0]);
+          TitleItems.Add(m_CurrentSpotTitle[LanguageIndex][0]);
         }
-        m_CurrentSpotTile[LanguageIndex] = TitleItems.ToArray();
+        m_CurrentSpotTitle[LanguageIndex] = TitleItems.ToArray();
       }
       // A detail title gets its parent region title appended in brackets; the parent is the spot
       // whose identifier followed by a dot prefixes this one.
       if (FoundRegion != null)
       {
-        for (int TextIndex = 0, CountText = m_CurrentSpotTile[LanguageIndex].Length; TextIndex < CountText; TextIndex++)
+        for (int TextIndex = 0, CountText = m_CurrentSpotTitle[LanguageIndex].Length; TextIndex < CountText; TextIndex++)
         {
-          m_CurrentSpotTile[LanguageIndex][TextIndex] = string.Format("{0} ({1})",
-            m_CurrentSpotTile[LanguageIndex][TextIndex],
+          m_CurrentSpotTitle[LanguageIndex][TextIndex] = string.Format("{0} ({1})",
+            m_CurrentSpotTitle[LanguageIndex][TextIndex],
             FoundRegion.GetTitle((PictureComposerData.Language)LanguageIndex, 0));
         }
       }
@@ -1569,7 +1569,7 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
       // The index is clamped because the shared page count can exceed this language's page count.
       int TexIndexMax = m_CurrentSpotText[(int)m_CurrentLanguage].Length - 1;
       int TextIndex = Mathf.Clamp(m_CurrentSpotTextIndex, 0, TexIndexMax);
-      TitleContent.text = m_CurrentSpotTile[(int)m_CurrentLanguage][TextIndex];
+      TitleContent.text = m_CurrentSpotTitle[(int)m_CurrentLanguage][TextIndex];
     }
     if (TextAreaContent != null)
     {
@@ -1669,8 +1669,8 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
     m_AnimationCoroutine = null;
     m_CurrentThemeFlag = ThemeFlag.None;
     m_CurrentLanguage = PictureComposerData.Language.English;
-    m_CurrentSpotTile = new string[Enum.GetValues(typeof(PictureComposerData.Language)).Length][];
-    m_CurrentSpotText = new string[m_CurrentSpotTile.Length][];
+    m_CurrentSpotTitle = new string[Enum.GetValues(typeof(PictureComposerData.Language)).Length][];
+    m_CurrentSpotText = new string[m_CurrentSpotTitle.Length][];
     m_CurrentSpotOldPictures = null;
     for (int LanguageIndex = 0; LanguageIndex < m_CurrentSpotText.Length; LanguageIndex++)
     {

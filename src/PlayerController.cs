@@ -144,7 +144,7 @@ public class PlayerController : MonoBehaviour
         return true;
     }
 
-    public bool StoptFollowSpotEvents(SpotController.OnEventMethod OnClick, SpotController.OnEventMethod OnEnter, SpotController.OnEventMethod OnLeave)
+    public bool StopFollowSpotEvents(SpotController.OnEventMethod OnClick, SpotController.OnEventMethod OnEnter, SpotController.OnEventMethod OnLeave)
     {
         Input.simulateMouseWithTouches = false;
 
