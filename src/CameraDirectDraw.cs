@@ -49,7 +49,7 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Clear all elements, destroying the material copies of their items
-		foreach (ToDrawVC Item in this.m_Layers.Values.SelectMany(X => X.ItemsToDraw.Values).SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
+		foreach (ToDrawVC Item in this.m_Layers.Values.SelectMany(LayerData => LayerData.ItemsToDraw.Values).SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
 		this.m_Layers.Clear();
 		//
 		// Entire element removed
@@ -69,16 +69,16 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
 		}
 		//
 		// Clear layer items, destroying their material copies
-		foreach (ToDrawVC Item in X.ItemsToDraw.Values.SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
-		X.ItemsToDraw.Clear();
+		foreach (ToDrawVC Item in LayerData.ItemsToDraw.Values.SelectMany(Draws => Draws).OfType<ToDrawVC>()) Destroy(Item.Material);
+		LayerData.ItemsToDraw.Clear();
 		return true;
 	}
 
@@ -120,16 +120,16 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
-			X = new LayerData();
-			this.m_Layers.Add(Layer, X);
+			LayerData = new LayerData();
+			this.m_Layers.Add(Layer, LayerData);
 		}
 		//
 		// Get drawables for key
 		List<IToDraw> Draws;
-		if (X.ItemsToDraw.TryGetValue(Key, out Draws))
+		if (LayerData.ItemsToDraw.TryGetValue(Key, out Draws))
 		{
 			if (!ResetDrawsForExistingKey)
 			{
@@ -146,7 +146,7 @@ public class CameraDirectDraw : MonoBehaviour
 			//
 			// Create new key
 			Draws = new List<IToDraw>();
-			X.ItemsToDraw.Add(Key, Draws);
+			LayerData.ItemsToDraw.Add(Key, Draws);
 		}
 		//
 		// Check items
@@ -181,15 +181,15 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layers data
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			yield break;
 		}
 		//
 		// Get draw items
 		List<IToDraw> Draw;
-		if (!X.ItemsToDraw.TryGetValue(Key, out Draw))
+		if (!LayerData.ItemsToDraw.TryGetValue(Key, out Draw))
 		{
 			// Key not found
 			yield break;
@@ -228,8 +228,8 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer data
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
@@ -237,7 +237,7 @@ public class CameraDirectDraw : MonoBehaviour
 		//
 		// Get draws for key
 		List<IToDraw> Draws;
-		if (!X.ItemsToDraw.TryGetValue(Key, out Draws))
+		if (!LayerData.ItemsToDraw.TryGetValue(Key, out Draws))
 		{
 			// Key not found
 			return false;
@@ -283,8 +283,8 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer data
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
@@ -292,7 +292,7 @@ public class CameraDirectDraw : MonoBehaviour
 		//
 		// Get draws for key
 		List<IToDraw> Draws;
-		if (!X.ItemsToDraw.TryGetValue(Key, out Draws))
+		if (!LayerData.ItemsToDraw.TryGetValue(Key, out Draws))
 		{
 			// Key not found
 			return false;
@@ -334,8 +334,8 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer data
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
@@ -343,7 +343,7 @@ public class CameraDirectDraw : MonoBehaviour
 		//
 		// Get draws for key
 		List<IToDraw> Draws;
-		if (!X.ItemsToDraw.TryGetValue(Key, out Draws))
+		if (!LayerData.ItemsToDraw.TryGetValue(Key, out Draws))
 		{
 			// Key not found
 			return false;
@@ -375,15 +375,15 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer data
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
 		}
 		//
 		// Displace layer
-		X.PixelDisplacement = Displacement;
+		LayerData.PixelDisplacement = Displacement;
 		return true;
 	}
 	/// <summary>
@@ -405,22 +405,22 @@ public class CameraDirectDraw : MonoBehaviour
 			// Invalid key
 			return false;
 		}
-		int Y = 0;
+		int RemovedCount = 0;
 		//
 		// Destroy the material copies of the key's items in all layers
 		foreach (ToDrawVC Item in this.m_Layers.Keys.SelectMany(Layer => this.GetDrawItems(Layer, Key)).OfType<ToDrawVC>()) Destroy(Item.Material);
 		//
 		// Get all layers
-		foreach (LayerData X in this.m_Layers.Values)
+		foreach (LayerData LayerData in this.m_Layers.Values)
 		{
 			//
 			// Try removing key from all layers
-			if (X.ItemsToDraw.Remove(Key))
+			if (LayerData.ItemsToDraw.Remove(Key))
 			{
-				Y++;
+				RemovedCount++;
 			}
 		}
-		return (Y >= 1);
+		return (RemovedCount >= 1);
 	}
 	public bool RemoveDraw(int Layer, string Key)
 	{
@@ -440,8 +440,8 @@ public class CameraDirectDraw : MonoBehaviour
 		}
 		//
 		// Get layer
-		LayerData X;
-		if (!this.m_Layers.TryGetValue(Layer, out X))
+		LayerData LayerData;
+		if (!this.m_Layers.TryGetValue(Layer, out LayerData))
 		{
 			// Layer not found
 			return false;
@@ -449,7 +449,7 @@ public class CameraDirectDraw : MonoBehaviour
 		//
 		// Remove element, destroying the material copies of its items
 		foreach (ToDrawVC Item in this.GetDrawItems(Layer, Key).OfType<ToDrawVC>()) Destroy(Item.Material);
-		return X.ItemsToDraw.Remove(Key);
+		return LayerData.ItemsToDraw.Remove(Key);
 	}
 	void Awake()
 	{
@@ -470,16 +470,16 @@ public class CameraDirectDraw : MonoBehaviour
 			GL.Clear(true, false, default(Color));
 			//
 			// Draw all commands
-			foreach (LayerData X in this.m_Layers.Values)
+			foreach (LayerData LayerData in this.m_Layers.Values)
 			{
 				//
 				// Draw all items in all layers
 				foreach (IToDraw ItemToDraw in
-					X.ItemsToDraw.Values.SelectMany<List<IToDraw>, IToDraw>(Draws => Draws))
+					LayerData.ItemsToDraw.Values.SelectMany<List<IToDraw>, IToDraw>(Draws => Draws))
 				{
 					//
 					// Start renderer
-					ItemToDraw.Render(this.m_Camera, X.PixelDisplacement);
+					ItemToDraw.Render(this.m_Camera, LayerData.PixelDisplacement);
 				}
 			}
 		}

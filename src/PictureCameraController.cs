@@ -94,7 +94,7 @@ public class PictureCameraController : MonoBehaviour
 
     private void SetCameraView(Vector3 Origin, Bounds AreaBounds)
     {
-        var ViewportRatio = AreaBounds.size.x / AreaBounds.size.y;
+        var AreaRatio = AreaBounds.size.x / AreaBounds.size.y;
 
         var HalfFieldOfView = m_Camera.fieldOfView * Mathf.Deg2Rad * 0.5f;
 
@@ -105,9 +105,9 @@ public class PictureCameraController : MonoBehaviour
         // When the area is wider than the screen, width is the limiting side, so the distance
         // grows by the ratio of the two aspects. The viewport then matches the area width and is
         // taller than the area.
-        if (m_Camera.aspect < ViewportRatio)
+        if (m_Camera.aspect < AreaRatio)
         {
-            m_MaximumDistance *= ViewportRatio / m_Camera.aspect;
+            m_MaximumDistance *= AreaRatio / m_Camera.aspect;
             m_ViewportSizeAtMaximumDistance = new Vector2(AreaBounds.size.x, AreaBounds.size.x / m_Camera.aspect);
         }
         else

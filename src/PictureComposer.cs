@@ -232,15 +232,15 @@ public class PictureComposer : MonoBehaviour
 
             Debug.Log("Destroying previous grid");
 
-            var W = PreviousGrid.GetLength(0);
-            var H = PreviousGrid.GetLength(1);
+            var Rows = PreviousGrid.GetLength(0);
+            var Columns = PreviousGrid.GetLength(1);
 
-            for (int X = 0; X < W; X++)
+            for (int Row = 0; Row < Rows; Row++)
             {
-                for (int Y = 0; Y < H; Y++)
+                for (int Column = 0; Column < Columns; Column++)
                 {
-                    Destroy(PreviousGrid[X, Y].GetComponentInChildren<Renderer>().sharedMaterial);
-                    Destroy(PreviousGrid[X, Y]);
+                    Destroy(PreviousGrid[Row, Column].GetComponentInChildren<Renderer>().sharedMaterial);
+                    Destroy(PreviousGrid[Row, Column]);
                 }
             }
 
@@ -250,7 +250,7 @@ public class PictureComposer : MonoBehaviour
         Debug.LogFormat("New grid size : ({0} , {1})", RowCount, ColumnCount);
 
         GameObject[,] Grid;
-        Vector2 PictureResolution = Vector3.zero;
+        Vector2 PictureResolution = Vector2.zero;
 
         // Calculate grid position from grid center
 
@@ -281,18 +281,18 @@ public class PictureComposer : MonoBehaviour
             if (Indexes.Length < 2)
                 yield break;
 
-            int X = Indexes[Indexes.Length - 2];
-            int Y = Indexes[Indexes.Length - 1];
+            int Row = Indexes[Indexes.Length - 2];
+            int Column = Indexes[Indexes.Length - 1];
 
             // instanciate new chunck
 
-            Grid[X, Y] = GameObject.Instantiate(ChunckPrefab, transform);
+            Grid[Row, Column] = GameObject.Instantiate(ChunckPrefab, transform);
 
             // Row 0 is placed at the top, so the y position is inverted from the row index.
-            Grid[X, Y].transform.localPosition = new Vector3(DeltaX + Y, DeltaY + (RowCount - 1 - X), 0.0f);
-            Grid[X, Y].SetActive(false);
+            Grid[Row, Column].transform.localPosition = new Vector3(DeltaX + Column, DeltaY + (RowCount - 1 - Row), 0.0f);
+            Grid[Row, Column].SetActive(false);
 
-            var Renderer = Grid[X, Y].GetComponentInChildren<Renderer>();
+            var Renderer = Grid[Row, Column].GetComponentInChildren<Renderer>();
 
             // Each chunk gets its own material copy, so setting its texture does not change the
             // shared prefab material; the copy is destroyed with the grid.
@@ -301,10 +301,10 @@ public class PictureComposer : MonoBehaviour
 
             // Resolution sums texture widths along row 0 and texture heights along column 0, so
             // edge textures must carry the full sizes.
-            if (X == 0)
+            if (Row == 0)
                 PictureResolution.x += Texture.width;
 
-            if (Y == 0)
+            if (Column == 0)
                 PictureResolution.y += Texture.height;
         }
 
@@ -337,11 +337,11 @@ public class PictureComposer : MonoBehaviour
 
         // display the new created grid
 
-        for (int X = 0; X < RowCount; X++)
+        for (int Row = 0; Row < RowCount; Row++)
         {
-            for (int Y = 0; Y < ColumnCount; Y++)
+            for (int Column = 0; Column < ColumnCount; Column++)
             {
-                Grid[X, Y].SetActive(true);
+                Grid[Row, Column].SetActive(true);
             }
         }
 
@@ -356,7 +356,7 @@ public class PictureComposer : MonoBehaviour
     void Awake()
     {
         m_Grid = null;
-        m_PictureResolution = Vector3.zero;
+        m_PictureResolution = Vector2.zero;
         m_PictureBounds = new Bounds(Vector3.zero, Vector3.zero);
 
         // The shared materials are edited directly, so fades and textures affect every renderer

@@ -289,14 +289,14 @@ public class PictureComposerData:ScriptableObject
                 }
                 else
                 {
-                    List<OldMovieData> OldPictureData = (SpotOldPicture.MovieData != null) ? SpotOldPicture.MovieData.ToList() : new List<OldMovieData>();
-                    OldPictureData.Add(new OldMovieData()
+                    List<OldMovieData> OldMovieData = (SpotOldPicture.MovieData != null) ? SpotOldPicture.MovieData.ToList() : new List<OldMovieData>();
+                    OldMovieData.Add(new OldMovieData()
                     {
                         VideoUrl = Fields[0],
                         Video = null,
                         LegendTexts = new string[4] { Fields[4].Trim(), Fields[1].Trim(), Fields[2].Trim(), Fields[3].Trim() }
                     });
-                    SpotOldPicture.MovieData = OldPictureData.ToArray();
+                    SpotOldPicture.MovieData = OldMovieData.ToArray();
                 }
             }
         }
@@ -360,10 +360,10 @@ public class PictureComposerData:ScriptableObject
                     }
                     else
                     {
-                        OldMovieData OldPictureData = SpotOldPicture.MovieData.FirstOrDefault((Item) => { return Item.VideoUrl.Equals(Fields[0]); });
-                        if (OldPictureData != null)
+                        OldMovieData OldMovieData = SpotOldPicture.MovieData.FirstOrDefault((Item) => { return Item.VideoUrl.Equals(Fields[0]); });
+                        if (OldMovieData != null)
                         {
-                            OldPictureData.LegendTexts = new string[4] { Fields[4].Trim(), Fields[1].Trim(), Fields[2].Trim(), Fields[3].Trim() };
+                            OldMovieData.LegendTexts = new string[4] { Fields[4].Trim(), Fields[1].Trim(), Fields[2].Trim(), Fields[3].Trim() };
                         }
                     }
                 }

@@ -241,11 +241,11 @@ public class PlayerController : MonoBehaviour
 
         // Each corner arm is 20% of the side it lies on. For example, bounds of 10 x 5 give arms
         // of 2 and 1. With EqualizeAtSquare both arms become 1, so the corners look square.
-        float QuaterX = Bounds.size.x * 0.2f, QuaterY = Bounds.size.y * 0.2f;
+        float ArmX = Bounds.size.x * 0.2f, ArmY = Bounds.size.y * 0.2f;
         if (EqualizeAtSquare)
         {
-            QuaterX = Mathf.Min(QuaterX, QuaterY);
-            QuaterY = QuaterX;
+            ArmX = Mathf.Min(ArmX, ArmY);
+            ArmY = ArmX;
         }
         m_CameraDirectDraw.AddDraw
             (
@@ -256,41 +256,41 @@ public class PlayerController : MonoBehaviour
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.min.x + QuaterX, Bounds.min.y, 0),
+                    new Vector3(Bounds.min.x + ArmX, Bounds.min.y, 0),
                     new Vector3(Bounds.min.x, Bounds.min.y, 0),
-                    new Vector3(Bounds.min.x, Bounds.min.y + QuaterY, 0)
+                    new Vector3(Bounds.min.x, Bounds.min.y + ArmY, 0)
                 ),
                 new CameraDirectDraw.LineStripWC
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.max.x - QuaterX, Bounds.min.y, 0),
+                    new Vector3(Bounds.max.x - ArmX, Bounds.min.y, 0),
                     new Vector3(Bounds.max.x, Bounds.min.y, 0),
-                    new Vector3(Bounds.max.x, Bounds.min.y + QuaterY, 0)
+                    new Vector3(Bounds.max.x, Bounds.min.y + ArmY, 0)
                 ),
                 new CameraDirectDraw.LineStripWC
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.min.x + QuaterX, Bounds.max.y, 0),
+                    new Vector3(Bounds.min.x + ArmX, Bounds.max.y, 0),
                     new Vector3(Bounds.min.x, Bounds.max.y, 0),
-                    new Vector3(Bounds.min.x, Bounds.max.y - QuaterY, 0)
+                    new Vector3(Bounds.min.x, Bounds.max.y - ArmY, 0)
                 ),
                 new CameraDirectDraw.LineStripWC
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.max.x - QuaterX, Bounds.max.y, 0),
+                    new Vector3(Bounds.max.x - ArmX, Bounds.max.y, 0),
                     new Vector3(Bounds.max.x, Bounds.max.y, 0),
-                    new Vector3(Bounds.max.x, Bounds.max.y - QuaterY, 0)
+                    new Vector3(Bounds.max.x, Bounds.max.y - ArmY, 0)
                 )
             );
         if (DrawCenter)
         {
             // The centre cross uses half the corner arm on each side of the centre. With an arm of
             // 2, the cross runs from center-1 to center+1, so it spans 2 in total.
-            QuaterX *= 0.5f;
-            QuaterY *= 0.5f;
+            ArmX *= 0.5f;
+            ArmY *= 0.5f;
             m_CameraDirectDraw.UpgradeDraw
             (
                 Layer,
@@ -299,15 +299,15 @@ public class PlayerController : MonoBehaviour
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.center.x - QuaterX, Bounds.center.y, 0),
-                    new Vector3(Bounds.center.x + QuaterX, Bounds.center.y, 0)
+                    new Vector3(Bounds.center.x - ArmX, Bounds.center.y, 0),
+                    new Vector3(Bounds.center.x + ArmX, Bounds.center.y, 0)
                 ),
                 new CameraDirectDraw.LineStripWC
                 (
                     m_CameraDirectDraw.DefaultMaterial,
                     Color,
-                    new Vector3(Bounds.center.x, Bounds.center.y - QuaterY, 0),
-                    new Vector3(Bounds.center.x, Bounds.center.y + QuaterY, 0)
+                    new Vector3(Bounds.center.x, Bounds.center.y - ArmY, 0),
+                    new Vector3(Bounds.center.x, Bounds.center.y + ArmY, 0)
                 )
             );
         }
@@ -629,21 +629,21 @@ public class PlayerController : MonoBehaviour
 
     public void _Debug_DrawBounds(Bounds Bounds, Color Color)
     {
-        float QuaterX = Bounds.size.x * 0.2f, QuaterY = Bounds.size.y * 0.2f;
+        float ArmX = Bounds.size.x * 0.2f, ArmY = Bounds.size.y * 0.2f;
 
-        _Debug_DrawLine(Bounds.min.x, Bounds.min.y, Bounds.min.x + QuaterX, Bounds.min.y, Color);
-        _Debug_DrawLine(Bounds.min.x, Bounds.min.y, Bounds.min.x, Bounds.min.y + QuaterY, Color);
-        _Debug_DrawLine(Bounds.max.x, Bounds.min.y, Bounds.max.x - QuaterX, Bounds.min.y, Color);
-        _Debug_DrawLine(Bounds.max.x, Bounds.min.y, Bounds.max.x, Bounds.min.y + QuaterY, Color);
-        _Debug_DrawLine(Bounds.min.x, Bounds.max.y, Bounds.min.x + QuaterX, Bounds.max.y, Color);
-        _Debug_DrawLine(Bounds.min.x, Bounds.max.y, Bounds.min.x, Bounds.max.y - QuaterY, Color);
-        _Debug_DrawLine(Bounds.max.x, Bounds.max.y, Bounds.max.x - QuaterX, Bounds.max.y, Color);
-        _Debug_DrawLine(Bounds.max.x, Bounds.max.y, Bounds.max.x, Bounds.max.y - QuaterY, Color);
+        _Debug_DrawLine(Bounds.min.x, Bounds.min.y, Bounds.min.x + ArmX, Bounds.min.y, Color);
+        _Debug_DrawLine(Bounds.min.x, Bounds.min.y, Bounds.min.x, Bounds.min.y + ArmY, Color);
+        _Debug_DrawLine(Bounds.max.x, Bounds.min.y, Bounds.max.x - ArmX, Bounds.min.y, Color);
+        _Debug_DrawLine(Bounds.max.x, Bounds.min.y, Bounds.max.x, Bounds.min.y + ArmY, Color);
+        _Debug_DrawLine(Bounds.min.x, Bounds.max.y, Bounds.min.x + ArmX, Bounds.max.y, Color);
+        _Debug_DrawLine(Bounds.min.x, Bounds.max.y, Bounds.min.x, Bounds.max.y - ArmY, Color);
+        _Debug_DrawLine(Bounds.max.x, Bounds.max.y, Bounds.max.x - ArmX, Bounds.max.y, Color);
+        _Debug_DrawLine(Bounds.max.x, Bounds.max.y, Bounds.max.x, Bounds.max.y - ArmY, Color);
 
-        QuaterX *= 0.5f;
-        QuaterY *= 0.5f;
-        _Debug_DrawLine(Bounds.center.x - QuaterX, Bounds.center.y, Bounds.center.x + QuaterX, Bounds.center.y, Color);
-        _Debug_DrawLine(Bounds.center.x, Bounds.center.y - QuaterY, Bounds.center.x, Bounds.center.y + QuaterY, Color);
+        ArmX *= 0.5f;
+        ArmY *= 0.5f;
+        _Debug_DrawLine(Bounds.center.x - ArmX, Bounds.center.y, Bounds.center.x + ArmX, Bounds.center.y, Color);
+        _Debug_DrawLine(Bounds.center.x, Bounds.center.y - ArmY, Bounds.center.x, Bounds.center.y + ArmY, Color);
     }
 
     public void _Debug_DrawLine(float x1, float y1, float x2, float y2, Color Color)
@@ -817,7 +817,7 @@ public class PlayerController : MonoBehaviour
             // below can choose among overlapping spots.
             Ray TargetRay = m_PictureCamera.ScreenPointToRay(Input.mousePosition);
             SpotController GoodController = null;
-            float AreaMeter = float.MaxValue;
+            float SmallestArea = float.MaxValue;
 
 
             foreach (RaycastHit Hit in Physics.RaycastAll(TargetRay))
@@ -827,25 +827,25 @@ public class PlayerController : MonoBehaviour
                 {
                     Bounds Bounds = Sensor.Owner.Spot.Area.Bounds;
 
-                    bool Check2 = true;
+                    bool ValidHit = true;
                     // For a spot with a mask, only hits on the opaque parts of the mask count.
                     // Unity fills textureCoord only for MeshCollider hits; other colliders report
                     // zero.
                     if (Sensor.Owner.Spot.IsMaskArrayAvailable)
                     {
-                        Check2 = false;
+                        ValidHit = false;
                         if (Sensor.Owner.Spot.TestMaskArray(Hit.textureCoord.x, Hit.textureCoord.y, 3, 128))
-                            Check2 = true;
+                            ValidHit = true;
                     }
-                    if (Check2)
+                    if (ValidHit)
                     {
                         // When spots overlap, the spot with the smallest bounds area wins, so a
                         // small spot inside a larger one can still be hit. If two areas are equal,
                         // the first hit found is kept.
-                        float NewMeter = Bounds.size.x * Bounds.size.y;
-                        if (NewMeter < AreaMeter)
+                        float SpotArea = Bounds.size.x * Bounds.size.y;
+                        if (SpotArea < SmallestArea)
                         {
-                            AreaMeter = NewMeter;
+                            SmallestArea = SpotArea;
                             GoodController = Sensor.Owner;
                         }
                     }

@@ -81,7 +81,7 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
 
         if (this.StartButtons != null)
         {
-            List<string> m_LocalizedInformationText = new List<string>();
+            List<string> LocalizedInformationTexts = new List<string>();
 
             // Button index doubles as the language value, so StartButtons must be ordered like the
             // language enum; one information text is collected per button.
@@ -89,12 +89,12 @@ public class SleepModeController : MonoBehaviour, PlayerController.NavigationMod
             {
                 Text ButtonText = this.StartButtons[i].GetComponentInChildren<Text>(true);
                 if (ButtonText != null) ButtonText.text = m_PlayerController.GlobalData.GetText("SleepModeStartButton", (PictureComposerData.Language)i);
-                m_LocalizedInformationText.Add(m_PlayerController.GlobalData.GetText("SleepModeInformationText", (PictureComposerData.Language)i));
+                LocalizedInformationTexts.Add(m_PlayerController.GlobalData.GetText("SleepModeInformationText", (PictureComposerData.Language)i));
             }
 
             // When StartButtons is null this stays null and QueryPlay throws when it reads its
             // Length.
-            m_InformationText = m_LocalizedInformationText.ToArray();
+            m_InformationText = LocalizedInformationTexts.ToArray();
         }
 
         if (this.StartPanel != null) this.StartPanel.gameObject.SetActive(true);

@@ -155,11 +155,11 @@ public class TouchMeController : MonoBehaviour
 
                     foreach (Text TooltipText in TooltipSideTexts)
                     {
-                        bool ActiveTooltip = (TooltipText.transform.localPosition.x < 0.0f);
+                        bool IsLeftText = (TooltipText.transform.localPosition.x < 0.0f);
                         // A text placed at negative local x sits on the left, so it shows only for
                         // a hint on the right half, and a text at positive x only for one on the
                         // left half.
-                        TooltipText.gameObject.SetActive(IsLeftSide != ActiveTooltip);
+                        TooltipText.gameObject.SetActive(IsLeftSide != IsLeftText);
                         TooltipText.text = Text;
                     }
                 }
