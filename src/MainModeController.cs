@@ -641,7 +641,6 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
   {
     m_CloseOverPanel = false;
     OverPanel.gameObject.SetActive(true);
-    float StartTime = Time.time;
     EndTime.Value = Time.time + c_DelayBeforeAutoQuit;
     // Closes on the close button, on any navigation query, or when the shared idle deadline
     // passes.
@@ -1263,9 +1262,8 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
       for (int Counter = 10; Counter >= 0; Counter--)
       {
         ReturnSleepCounterText.text = Counter.ToString();
-        float GameStartTime = Time.time;
-        float GameEndTime = Time.time + 1.0F;
-        while (Time.time <= GameEndTime && m_AbortAutoQuit == false)
+        float TickEndTime = Time.time + 1.0F;
+        while (Time.time <= TickEndTime && m_AbortAutoQuit == false)
         {
           Vector3 TempAngles = AbortSleepButtonImage.transform.localEulerAngles;
           // Spins the abort button at 180 degrees per second, half a turn per counter tick.
@@ -1406,7 +1404,6 @@ public class MainModeController : MonoBehaviour, PlayerController.NavigationMode
         if (Texture != null)
         {
           ImageTarget.sprite = Sprite.Create(Texture, new Rect(0.0F, 0.0F, Texture.width, Texture.height), new Vector2(0.5F, 0.5F));
-          Texture = null;
           Success = true;
         }
       }
