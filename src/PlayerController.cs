@@ -322,8 +322,8 @@ public class PlayerController : MonoBehaviour
             {
                 // Each shadow pass goes on its own layer, counting up from ShadowLayer, so every
                 // pass can have its own offset. With ShadowWidth 3 the layers are ShadowLayer,
-                // ShadowLayer+1 and ShadowLayer+2, offset by (1,-1), (2,-2) and (3,-3), which stacks the
-                // passes toward the lower right.
+                // ShadowLayer+1 and ShadowLayer+2, offset by (1,-1), (2,-2) and (3,-3), which
+                // stacks the passes toward the lower right.
                 m_CameraDirectDraw.AddDraw(CameraDirectDraw.ShadowLayer + Index, Key, DrawItems);
                 float Value = Index + 1;
                 m_CameraDirectDraw.UpdateLayerDisplacement(CameraDirectDraw.ShadowLayer + Index, new Vector2(Value, -Value));

@@ -176,8 +176,8 @@ public class TestModeController : MonoBehaviour, PlayerController.NavigationMode
                 StartTime = Time.time;
                 EndTime = StartTime + BoundsFadeOutDuration;
                 // Alpha falls linearly from 1 to 0 across BoundsFadeOutDuration. The shadow layers
-                // share their items, so the shadow is scaled by ShadowIntensity; for example halfway
-                // with an intensity of 0.4 gives 0.2.
+                // share their items, so the shadow is scaled by ShadowIntensity; for example
+                // halfway with an intensity of 0.4 gives 0.2.
                 while (Time.time <= EndTime)
                 {
                     float CurrentValue = 1.0f - (Mathf.InverseLerp(StartTime, EndTime, Time.time));
